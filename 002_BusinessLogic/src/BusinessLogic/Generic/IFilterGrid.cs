@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BusinessLogic.Generic {
+    public interface IFilterGrid {
+
+        List<Common.Generic.ColumnFilterManifest> GetColumnFilterManifest();
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace BusinessLogic.Generic {
+    public interface IMasterData {
+
+        object GetAll();
+    }
+}

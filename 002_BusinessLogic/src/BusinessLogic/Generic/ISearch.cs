@@ -1,0 +1,7 @@
+namespace BusinessLogic.Generic {
+    public interface ISearch<T> {
+
+       T[] Search(Common.Generic.IBaseController iBaseController);
+
+    }
+}

@@ -1,0 +1,17 @@
+using System.Linq;
+using AccessLayer;
+using BusinessLogic.Generic;
+
+namespace BusinessLogic.Entity
+{
+    public class Country : IMasterData
+    {
+        public object GetAll()
+        {
+            var entities = new DataTableEntities();
+            var set = entities.countries;
+
+            return set.Select(co => new {value = co.countryId, text = co.country1}).ToList();
+        }
+    }
+}
