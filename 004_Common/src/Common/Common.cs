@@ -1,5 +1,7 @@
+using System;
 using Common.Generic;
 using System.Web;
+using MongoDB.Bson;
 
 namespace Common.Entity.Customer
 {
@@ -17,5 +19,10 @@ namespace Common.Entity.Customer
         public string country { get; set; }
         public int countryId { get; set; }
         public int balance { get; set; }
+        public ObjectId Id { get; set; }
+        public string firstName { get; set; }
+        public string lastName { get; set; }
+        public DateTime createdDate { get; set; }
+        public string status { get; set; }
     }
 }

@@ -13,11 +13,11 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using LinqKit;
 using Common;
-using BusinessLogic.Helper;
+using BusinessLogic.Generic;
 
 namespace BusinessLogic.Entity
 {
-    public class Customer : Base<CustomerGrid>
+    public class Customer : Base<CustomerGrid>, ISearch<CustomerGrid>, IFilterGrid
     {
         protected string mongoDBAddress = System.Configuration.ConfigurationSettings.AppSettings["MongoDBAddress"].ToString();
         protected string mongoDBDatabaseName = System.Configuration.ConfigurationSettings.AppSettings["MongoDBDatabaseName"].ToString();

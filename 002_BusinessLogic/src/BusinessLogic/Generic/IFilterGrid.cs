@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace BusinessLogic.Generic {
     public interface IFilterGrid {
 
-        List<Common.Generic.ColumnFilterManifest> GetColumnFilterManifest();
+        List<Common.Generic.ColumnFilterManifest> GetColumnFilterManifest(Common.Generic.IBaseController iBaseController);
 
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using LinqKit;
+using LinqKit.Core;
 using System.Linq.Expressions;
 using Common.Generic;
 using System.Text.RegularExpressions;

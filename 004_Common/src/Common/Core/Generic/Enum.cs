@@ -12,7 +12,11 @@ namespace Common.Generic
         NumericTextBox,
         DatePicker,
         NumericCompositeFitler,
-        Blank
+        Blank,
+        input,
+        dateRange,
+        select,
+        number
     }
 
 }
