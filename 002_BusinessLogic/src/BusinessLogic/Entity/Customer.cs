@@ -46,6 +46,7 @@ namespace BusinessLogic.Entity
         {
             var customerCollection = database.GetCollection<CustomerGrid>("Customer");
             customerCollection.InsertOne(doc);
+            id = doc.Id.ToString();
             return doc;
 
         }
@@ -92,27 +93,27 @@ namespace BusinessLogic.Entity
                 {
                     case "company":
                         searchTextCompany = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression(Regex.Escape(searchTextCompany) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), x => x.company);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression("^" + Regex.Escape(searchTextCompany) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), x => x.company);
                         break;
                     case "contactPerson":
                         searchTextContactPerson = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression(Regex.Escape(searchTextContactPerson) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.contactPerson);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression("^" + Regex.Escape(searchTextContactPerson) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.contactPerson);
                         break;
                     case "phone":
                         searchTextPhone = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression(Regex.Escape(searchTextPhone) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.phone);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression("^" + Regex.Escape(searchTextPhone) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.phone);
                         break;
                     case "fax":
                         searchTextFax = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression(Regex.Escape(searchTextFax) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.fax);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression("^" + Regex.Escape(searchTextFax) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.fax);
                         break;
                     case "city":
                         searchTextCity = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression(Regex.Escape(searchTextCity) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.city);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression("^" + Regex.Escape(searchTextCity) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.city);
                         break;
                     case "region":
                         searchTextRegion = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression(Regex.Escape(searchTextRegion) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.region);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression("^" + Regex.Escape(searchTextRegion) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.region);
                         break;
 
                     #region Status
@@ -199,7 +200,7 @@ namespace BusinessLogic.Entity
             }
             if (isOrPredicateAdded)
             {
-                filter = Builders<CustomerGrid>.Filter.Or(orPredicateMongoDB);
+                filter = Builders<CustomerGrid>.Filter.Or(orPredicateMongoDB) & (filter ?? Builders<CustomerGrid>.Filter.Empty);
             
             }
 

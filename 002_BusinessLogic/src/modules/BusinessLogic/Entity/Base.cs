@@ -241,7 +241,7 @@ namespace BusinessLogic.Entity
                 }
             }
             
-            OrderByField(column, orderExpression);
+            OrderByFieldMongoDB(column, orderExpression);
         }
 
         protected void OrderByFieldMongoDB(ColumnParameterCollector column, Expression<Func<TDriveClassGrid, object>> orderExpression)
