@@ -47,7 +47,7 @@ namespace Example
             }
             catch (Exception e)
             {
-                Console.WriteLine("countries: " + e.GetBaseException().Message);
+                Console.WriteLine("countries: " + e.GetBaseException().Message.Split(Environment.NewLine)[0]);
             }
         }
     }
