@@ -24,7 +24,7 @@ namespace PopulateDB
                 .RuleFor(c => c.createdDate, f => f.Date.Between(DateTime.Parse("1/1/2001"), DateTime.Now))
                 .RuleFor(c => c.status, f => f.PickRandom(status));
 
-            var users = faker.Generate(500000).ToList();
+            var users = faker.Generate(500000);
             var customer = new Customer();
             string response = "";
             foreach (var user in users) {

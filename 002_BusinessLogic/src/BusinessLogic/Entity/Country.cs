@@ -9,9 +9,8 @@ namespace BusinessLogic.Entity
         public object GetAll()
         {
             var entities = new DataTableEntities();
-            var set = entities.countries;
 
-            return set.Select(co => new {value = co.countryId, text = co.country1}).ToList();
+            return entities.countries.Select(co => new {value = co.countryId, text = co.country1}).ToList();
         }
     }
 }

@@ -73,8 +73,7 @@ namespace BusinessLogic.Entity
                 .Include("OrderStatusId")
                 .Include("OrderStatusName");
 
-            var docs = customerCollection.Find(filter).Project<CustomerGrid>(projection).FirstOrDefault();
-            return docs;
+            return customerCollection.Find(filter).Project<CustomerGrid>(projection).FirstOrDefault();
         }
 
 
@@ -85,35 +84,28 @@ namespace BusinessLogic.Entity
 
 
             genericSearchText = gridParameterCollector.searchText.Trim();
-            string searchTextCompany, searchTextContactPerson, searchTextPhone, searchTextFax, searchTextCity, searchTextRegion;
             foreach (ColumnParameterCollector column in gridParameterCollector.columnCollector)
             {
                 searchColumnText = column.columnSearchText.Trim();
                 switch (column.dataName)
                 {
                     case "company":
-                        searchTextCompany = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression("^" + Regex.Escape(searchTextCompany) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), x => x.company);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.company, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), x => x.company);
                         break;
                     case "contactPerson":
-                        searchTextContactPerson = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression("^" + Regex.Escape(searchTextContactPerson) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.contactPerson);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.contactPerson, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.contactPerson);
                         break;
                     case "phone":
-                        searchTextPhone = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression("^" + Regex.Escape(searchTextPhone) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.phone);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.phone, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.phone);
                         break;
                     case "fax":
-                        searchTextFax = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression("^" + Regex.Escape(searchTextFax) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.fax);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.fax, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.fax);
                         break;
                     case "city":
-                        searchTextCity = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression("^" + Regex.Escape(searchTextCity) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.city);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.city, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.city);
                         break;
                     case "region":
-                        searchTextRegion = searchColumnText;
-                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression("^" + Regex.Escape(searchTextRegion) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.region);
+                        EvaluateFilterMongoDBExpression(column, Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression("^" + Regex.Escape(searchColumnText) + ".*", "i")), Builders<CustomerGrid>.Filter.Regex(u => u.region, new BsonRegularExpression(Regex.Escape(genericSearchText) + ".*", "i")), c => c.region);
                         break;
 
                     #region Status
@@ -156,7 +148,6 @@ namespace BusinessLogic.Entity
 
                     #region balance
                     case "balance":
-                        string balanceSearch = searchColumnText;
                         if (searchColumnText.Trim().Length == 0)
                         {
                             if (column.isColumnOrderable)
@@ -178,7 +169,7 @@ namespace BusinessLogic.Entity
                             else
                             {
                                 var balance_d = double.Parse(balance_s);
-                                EvaluateNumericComparisonFilterMongoDB(column, balanceSearch, "balance", x => x.balance, Builders<CustomerGrid>.Filter.Lte(c => c.balance, balance_d), Builders<CustomerGrid>.Filter.Eq(c => c.balance, balance_d), Builders<CustomerGrid>.Filter.Gte(c => c.balance, balance_d));
+                                EvaluateNumericComparisonFilterMongoDB(column, searchColumnText, "balance", x => x.balance, Builders<CustomerGrid>.Filter.Lte(c => c.balance, balance_d), Builders<CustomerGrid>.Filter.Eq(c => c.balance, balance_d), Builders<CustomerGrid>.Filter.Gte(c => c.balance, balance_d));
                             }
 
 
@@ -256,16 +247,15 @@ namespace BusinessLogic.Entity
 
             
             AddColumnControl("Date", null, FitlerType.dateRange.ToString(), 12, 0);
-            AddColumnControl("Status", GetStaus(), FitlerType.select.ToString(), 100, 0);
+            AddColumnControl("Status", GetStatus(), FitlerType.select.ToString(), 100, 0);
             AddColumnControl("Balance", null, FitlerType.number.ToString(), 12, 0);
             
             return manifestList;
         }
-        protected object GetStaus()
+        protected object GetStatus()
         {
-            string[] secretQuestionold = new string[] { "Un-Approved", "Active", "Dormant" };
-            var statusList = secretQuestionold.Select(st => new KeyValuePair<string, string>(st, st)).ToList();
-            return statusList;
+            string[] statuses = new string[] { "Un-Approved", "Active", "Dormant" };
+            return statuses.Select(st => new KeyValuePair<string, string>(st, st)).ToList();
         }
         
     }
