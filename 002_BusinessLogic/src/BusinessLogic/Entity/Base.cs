@@ -121,22 +121,20 @@ namespace BusinessLogic.Entity
         {
             if (column.isColumnSearchable && column.columnSearchText.Trim().Length != 0)
             {
-                String[] separator = searchColumnText.Split(',');
+                String[] searchTokens = searchColumnText.Split(',');
 
-                if (separator.Length == 2)
+                if (searchTokens.Length == 2)
                 {
-                    String filterOption = separator[0].Trim();
-                    String filterValue = separator[1].Trim();
-
-                    ParameterExpression e = Expression.Parameter(typeof(String), fieldName);
+                    String filterOption = searchTokens[0].Trim();
+                    String filterValue = searchTokens[1].Trim();
 
                     if (IsNumber(filterValue))
                     {
-                        Decimal mountValue = Decimal.Parse(filterValue);
+                        Decimal amountValue = Decimal.Parse(filterValue);
                         var p = typeof(TDriveClassGrid).GetProperty(fieldName);
                         ParameterExpression g = Expression.Parameter(typeof(TDriveClassGrid));
                         Expression propertyInfo = Expression.Property(g, p);
-                        Expression constantValue = Expression.Constant(Convert.ChangeType(mountValue, p.PropertyType));
+                        Expression constantValue = Expression.Constant(Convert.ChangeType(amountValue, p.PropertyType));
 
                         BinaryExpression condition = null;
 
@@ -157,9 +155,9 @@ namespace BusinessLogic.Entity
 
                         if (condition != null)
                         {
-                            var containsExpression = Expression.Lambda<Func<TDriveClassGrid, bool>>(condition, g);
+                            var comparisonExpression = Expression.Lambda<Func<TDriveClassGrid, bool>>(condition, g);
 
-                            andPredicate = andPredicate.And(containsExpression);
+                            andPredicate = andPredicate.And(comparisonExpression);
                             isAndPredicateAdded = true;
                         }
 
@@ -194,26 +192,22 @@ namespace BusinessLogic.Entity
         {
             if (column.isColumnSearchable && column.columnSearchText.Trim().Length != 0)
             {
-                String[] separator = searchColumnText.Split(',');
+                String[] searchTokens = searchColumnText.Split(',');
 
-                if (separator.Length == 2)
+                if (searchTokens.Length == 2)
                 {
-                    String filterOption = separator[0].Trim();
-                    String filterValue = separator[1].Trim();
-
-                    ParameterExpression e = Expression.Parameter(typeof(String), fieldName);
+                    String filterOption = searchTokens[0].Trim();
+                    String filterValue = searchTokens[1].Trim();
 
                     if (IsNumber(filterValue))
                     {
-                        Decimal mountValue = Decimal.Parse(filterValue);
+                        Decimal amountValue = Decimal.Parse(filterValue);
                         var p = typeof(TDriveClassGrid).GetProperty(fieldName);
                         ParameterExpression g = Expression.Parameter(typeof(TDriveClassGrid));
                         Expression propertyInfo = Expression.Property(g, p);
-                        Expression constantValue = Expression.Constant(Convert.ChangeType(mountValue, p.PropertyType));
+                        Expression constantValue = Expression.Constant(Convert.ChangeType(amountValue, p.PropertyType));
 
                         MongoDB.Driver.FilterDefinition<TDriveClassGrid> filterExp = null;
-
-                        var builder = MongoDB.Driver.Builders<TDriveClassGrid>.Filter;
 
                         switch (filterOption)
                         {
@@ -251,15 +245,13 @@ namespace BusinessLogic.Entity
                 switch (column.orderDirection)
                 {
                     case "asc":
-                        MongoDB.Driver.SortDefinitionBuilder<TDriveClassGrid> builder = MongoDB.Driver.Builders<TDriveClassGrid>.Sort;
-                        sortDefMongoDB = builder.Ascending(orderExpression);
+                        sortDefMongoDB = MongoDB.Driver.Builders<TDriveClassGrid>.Sort.Ascending(orderExpression);
                         
                         hasOrderByClause = true;
                         break;
 
                     case "desc":
-                        MongoDB.Driver.SortDefinitionBuilder<TDriveClassGrid> builder1 = MongoDB.Driver.Builders<TDriveClassGrid>.Sort;
-                        sortDefMongoDB = builder1.Descending(orderExpression);
+                        sortDefMongoDB = MongoDB.Driver.Builders<TDriveClassGrid>.Sort.Descending(orderExpression);
 
                         hasOrderByClause = true;
                         break;
@@ -267,7 +259,7 @@ namespace BusinessLogic.Entity
             }
         }
 
-        protected TDriveClassGrid[] ForgeGridData<T>(IBaseController iBaseController, GridParameterCollector gridParamCollet, Expression<Func<TDriveClassGrid, T>> defaultOrderExpression)
+        protected TDriveClassGrid[] ForgeGridData<T>(IBaseController iBaseController, GridParameterCollector gridParameterCollector, Expression<Func<TDriveClassGrid, T>> defaultOrderExpression)
         {
             if (!hasOrderByClause)
             {
@@ -289,9 +281,9 @@ namespace BusinessLogic.Entity
                 iBaseController.SetGridTotalRows(records.Count());
             }
 
-            if (gridParamCollet != null)
+            if (gridParameterCollector != null)
             {
-                records = records.Skip(gridParamCollet.start).Take(gridParamCollet.length);
+                records = records.Skip(gridParameterCollector.start).Take(gridParameterCollector.length);
             }
 
             return records.ToArray();
